@@ -236,7 +236,7 @@ namespace CyneRo
         {
             if(platCount< 5)
             {
-                pList.Add(new Platf(ref platTexture, cirPos, platCount));
+                pList.Add(new Platf(ref platTexture, cirPos, platCount, Window));
                 platCount++;
             }
         }
@@ -324,17 +324,19 @@ namespace CyneRo
         #endregion
     }
 
-    public class Platf : Game1
+    public class Platf
     {
         protected Texture2D texture;
         public Vector2 platPos;
+        protected GameWindow Window;
 
         protected Random random;
         protected int platSpeed = 4;
 
-        public Platf(ref Texture2D platTexture, Vector2 cirPos, int platCount)
+        public Platf(ref Texture2D platTexture, Vector2 cirPos, int platCount, GameWindow window)
         {
             texture = platTexture;
+            Window = window;
 
             platPos = new Vector2();
 
