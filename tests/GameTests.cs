@@ -18,7 +18,7 @@ namespace CyneRo.Tests
     /// </summary>
     public class GameTests
     {
-        static readonly Color Menu = new Color(0, 0, 128), Instructions = new Color(128, 0, 0);
+        static readonly Color MenuScreen = new Color(0, 0, 128), InstructionsScreen = new Color(128, 0, 0);
 
         [DllImport("libSDL2-2.0.so.0")]
         static extern int SDL_PushEvent(byte[] sdlEvent);
@@ -107,22 +107,22 @@ namespace CyneRo.Tests
         static IEnumerable<int> Start(Game1 g, Player p)
         {
             yield return 5;
-            Assert.Equal(Menu, p.Pixel);
+            Assert.Equal(MenuScreen, p.Pixel);
             Assert.Equal(0, g.platCount);
         }
 
         [Fact]
-        public void SpaceShowsTheInstructionsAndBHidesThem() => Play(Instructions_);
+        public void SpaceShowsTheInstructionsAndBHidesThem() => Play(Instructions);
 
-        static IEnumerable<int> Instructions_(Game1 g, Player p)
+        static IEnumerable<int> Instructions(Game1 g, Player p)
         {
             Key(Keys.Space, true);
             yield return 3;
-            Assert.Equal(Instructions, p.Pixel);
+            Assert.Equal(InstructionsScreen, p.Pixel);
             Key(Keys.Space, false);
             Key(Keys.B, true);
             yield return 3;
-            Assert.Equal(Menu, p.Pixel);
+            Assert.Equal(MenuScreen, p.Pixel);
         }
 
         [Fact]
@@ -137,7 +137,7 @@ namespace CyneRo.Tests
                 yield return 1;
                 most = Math.Max(most, g.platCount);
             }
-            Assert.NotEqual(Menu, p.Pixel);
+            Assert.NotEqual(MenuScreen, p.Pixel);
             Assert.Equal(5, most);
         }
 
