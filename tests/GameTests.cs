@@ -20,7 +20,11 @@ namespace CyneRo.Tests
     {
         static readonly Color MenuScreen = new Color(0, 0, 128), InstructionsScreen = new Color(128, 0, 0);
 
-        [DllImport("libSDL2-2.0.so.0")]
+        // SDL as MonoGame loaded it (bundled on x64, Debian's on Arm): the queue that the running game polls.
+        static GameTests() => NativeLibrary.SetDllImportResolver(typeof(GameTests).Assembly, (name, assembly, path) =>
+            (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary").GetValue(null));
+
+        [DllImport("SDL2")]
         static extern int SDL_PushEvent(byte[] sdlEvent);
 
         public class Player : DrawableGameComponent
