@@ -181,17 +181,32 @@ namespace CyneRo.Tests
         }
 
         [Fact]
-        public void BouncingOffTheLowestPlatformScoresAndPlaysBoom() => Play(Bounce);
+        public void BouncingOffAPlatformScoresAndPlaysBoom() => Play(Bounce);
 
         static IEnumerable<int> Bounce(Game1 g, Player p)
         {
             foreach (int frames in ToFirstBounce(g))
                 yield return frames;
-            Assert.Equal(25, g.highscore);
-            Assert.Equal(98, p.LastY - g.GetBounds().Y);
-            Assert.Equal(Math.Min(p.LastPlatCount + 1, 5) - 1, g.platCount); // topped up, then the one touched removed
+            int bounces = g.highscore / 25; // the ball, 100 px up, may touch the next platform in the same frame
+            Assert.Equal(25 * bounces, g.highscore);
+            Assert.Equal(100 * bounces - 2, p.LastY - g.GetBounds().Y);
+            Assert.Equal(Math.Min(p.LastPlatCount + 1, 5) - bounces, g.platCount); // topped up, then the ones touched removed
             var soundBank = (SoundBank)typeof(Game1).GetField("soundBank", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g);
             Assert.True(soundBank.IsInUse);
+
+            // A platform other than the first in the list bounces the ball too: the rest are moved out of its reach.
+            while (g.platCount < 5)
+                yield return 1;
+            var platforms = (List<Platf>)typeof(Game1).GetField("pList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g);
+            Rectangle ball = g.GetBounds();
+            foreach (Platf platf in platforms)
+                platf.platPos.X = 700;
+            Platf second = platforms[1];
+            second.platPos = new Vector2(ball.X, ball.Y);
+            int score = g.highscore;
+            yield return 1;
+            Assert.Equal(score + 25, g.highscore);
+            Assert.DoesNotContain(second, platforms);
         }
 
         [Fact]

@@ -251,7 +251,7 @@ namespace CyneRo
         private void DoGameLogic()
         {
             bool intersects = false;
-            for (int i = 0; i < 1; i++)
+            for (int i = 0; i < platCount; i++)
             {
                 Rectangle shipBounds = GetBounds();
                 intersects = pList[i].checkCollision(shipBounds);
@@ -262,6 +262,7 @@ namespace CyneRo
                     highscore += regPt;
                     soundBank.PlayCue("boom");
                     platCount--;
+                    i--;
                 }
             }
         }
