@@ -189,7 +189,7 @@ namespace CyneRo.Tests
                 yield return frames;
             int bounces = g.highscore / 25; // the ball, 100 px up, may touch the next platform in the same frame
             Assert.Equal(25 * bounces, g.highscore);
-            Assert.Equal(100 * bounces - 2, p.LastY - g.GetBounds().Y);
+            Assert.Equal(0, p.Lift);
             Assert.Equal(Math.Min(p.LastPlatCount + 1, 5) - bounces, g.platCount); // topped up, then the ones touched removed
             var soundBank = (SoundBank)typeof(Game1).GetField("soundBank", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g);
             Assert.True(soundBank.IsInUse);
