@@ -129,10 +129,10 @@ namespace CyneRo
         /// Allows the game to run logic such as updating the world,
         /// checking for collisions, gathering input, and playing audio.
         /// </summary>
-        #region Policy
+        #region Update
         protected override void Update(GameTime gameTime)
         {
-            GamePadState gameState = GamePad.GetState(PlayerIndex.One);
+            GamePadState gamePadState = GamePad.GetState(PlayerIndex.One);
             if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
                 this.Exit();
 
@@ -143,30 +143,30 @@ namespace CyneRo
 
             state = Keyboard.GetState();
 
-            if (gameState.Buttons.Start == ButtonState.Pressed || state.IsKeyDown(Keys.Enter))
+            if (gamePadState.Buttons.Start == ButtonState.Pressed || state.IsKeyDown(Keys.Enter))
             {
                 if (state.IsKeyDown(Keys.Enter) && !oldstate.IsKeyDown(Keys.Enter))
                 {
                     pastMenu = true;
                 }
-                if (gameState.IsButtonDown(Buttons.Start))
+                if (gamePadState.IsButtonDown(Buttons.Start))
                 {
                     pastMenu = true;
                 }
             }
-            if (gameState.Buttons.Back == ButtonState.Pressed || state.IsKeyDown(Keys.Space))
+            if (gamePadState.Buttons.Back == ButtonState.Pressed || state.IsKeyDown(Keys.Space))
             {
                 if (state.IsKeyDown(Keys.Space) && !oldstate.IsKeyDown(Keys.Space))
                 {
                     instMenu = true;
                 }
-                if (gameState.IsButtonDown(Buttons.Back))
+                if (gamePadState.IsButtonDown(Buttons.Back))
                 {
                     instMenu = true;
                 }
             }
 
-            if (gameState.IsButtonDown(Buttons.B) || state.IsKeyDown(Keys.B))
+            if (gamePadState.IsButtonDown(Buttons.B) || state.IsKeyDown(Keys.B))
             {
                 instMenu = false;
             }
@@ -191,14 +191,14 @@ namespace CyneRo
                         jumped = true;
                     }
                 }
-                if (gameState.IsButtonDown(Buttons.A))
+                if (gamePadState.IsButtonDown(Buttons.A))
                 {
                     if (jumped != true)
                         cirPos.Y -= 100;
                     jumped = true;
                 }
 
-                cirPos.X += gameState.ThumbSticks.Left.X * cirSpeed;
+                cirPos.X += gamePadState.ThumbSticks.Left.X * cirSpeed;
 
                 Start();
                 DoGameLogic();
@@ -253,8 +253,8 @@ namespace CyneRo
             bool intersects = false;
             for (int i = 0; i < platCount; i++)
             {
-                Rectangle shipBounds = GetBounds();
-                intersects = pList[i].checkCollision(shipBounds);
+                Rectangle cirBounds = GetBounds();
+                intersects = pList[i].checkCollision(cirBounds);
                 if (intersects == true)
                 {
                     cirPos.Y -= 100;
@@ -300,9 +300,9 @@ namespace CyneRo
                 spriteBatch.Begin();
                 spriteBatch.Draw(mainTexture, new Vector2(0, 0), null, Color.LimeGreen);
 
-                foreach (Platf oneFlake in pList)
+                foreach (Platf platf in pList)
                 {
-                    spriteBatch.Draw(platTexture, oneFlake.platPos, null,
+                    spriteBatch.Draw(platTexture, platf.platPos, null,
                         Color.WhiteSmoke, 0, new Vector2(0, 0), 1.0f, SpriteEffects.None, 1.0f);
                 }
 
@@ -343,11 +343,11 @@ namespace CyneRo
 
             random = new Random(this.GetHashCode());
            
-            PutinStartPosition(cirPos, platCount);
+            PutInStartPosition(cirPos, platCount);
         }
 
 
-        public void PutinStartPosition(Vector2 cirPos, int platCount)
+        public void PutInStartPosition(Vector2 cirPos, int platCount)
         {
             this.platPos.X = random.Next(((Window.ClientBounds.Width)/2) - texture.Width);
             this.platPos.Y = cirPos.Y - (50 * platCount);
