@@ -103,7 +103,7 @@ namespace CyneRo
             mainTexture = Content.Load<Texture2D>("images\\main"); //bg
             menuTexture = Content.Load<Texture2D>("images\\Menu"); //bg
             menu2Texture = Content.Load<Texture2D>("images\\Instructions"); //bg
-            gameFont = Content.Load<SpriteFont>("Font\\\\SpriteFont1");
+            gameFont = Content.Load<SpriteFont>("Font\\SpriteFont1");
 
             audioEngine = new AudioEngine(@"Content\Audio\audio.xgs");
             soundBank = new SoundBank(audioEngine, @"Content\Audio\Sound Bank.xsb");
