@@ -136,7 +136,6 @@ namespace CyneRo
             if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
                 this.Exit();
 
-            float timeDiff = (float)gameTime.ElapsedGameTime.TotalSeconds;
             timeSoFar += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
 
