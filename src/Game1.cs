@@ -202,7 +202,7 @@ namespace CyneRo
                 Start();
                 DoGameLogic();
 
-                cirPos.Y += 2;
+                cirPos.Y += gravity;
 
                 CheckBounds();
             }
